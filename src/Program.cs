@@ -13,13 +13,13 @@ namespace del_env
             switch (target)
             {
                 case "USER":
-                    return Registry.CurrentUser.OpenSubKey(@"Environment\");
+                    return Registry.CurrentUser.OpenSubKey(@"Environment\", true);
                 // Any target other than "USER", including a misspelling, falls through to the
                 // machine scope.
                 default:
                     return
                         Registry.LocalMachine.OpenSubKey(
-                            @"SYSTEM\CurrentControlSet\Control\Session Manager\Environment\");
+                            @"SYSTEM\CurrentControlSet\Control\Session Manager\Environment\", true);
             }
         }
         
@@ -59,13 +59,14 @@ namespace del_env
             {
                 var target = args[0];
                 var name = args[1];
-                if (args.Length == 3)
+                if (args.Length >= 3)
                 {
                     // Carets are stripped from the value before it is compared, so an entry given
                     // as "C:^\bin" is matched as "C:\bin".
-                    var value = args.Length == 3 ? args[2].Replace("^", "") : null;
+                    var value = args.Length >= 3 ? string.Join(" ", args, 2, args.Length - 2).Replace("^", "") : null;
                     var registryScope = GetRegistryScope(target);
                     var varValue = GetVarValue(registryScope, name);
+                    var kind = varValue == "" ? RegistryValueKind.String : registryScope.GetValueKind(name);
                     var paths = varValue.Split(';');
                     // Only entries that match the value exactly and with the same case are
                     // dropped, and every match goes. Empty entries from ";;" stay put, so "a;;b;a"
@@ -73,11 +74,20 @@ namespace del_env
                     var newValue =
                         string.Join(";", paths.Where<string>((Func<string, bool>)((string val) => (val != value))).ToArray<string>());
                     Environment.SetEnvironmentVariable(name, newValue, GetTarget(target));
+                    // An expandable value is written back as one.
+                    if (kind == RegistryValueKind.ExpandString && newValue != "")
+                    {
+                        using (var key = GetRegistryScope(target))
+                        {
+                            key.SetValue(name, newValue, kind);
+                        }
+                    }
+                    registryScope?.Dispose();
                     return;
                 }
                 else
                 {
-                    Process.Start(
+                    var process = Process.Start(
                         new ProcessStartInfo
                             {
                                 FileName = "reg.exe",
@@ -88,6 +98,8 @@ namespace del_env
                                           + QuoteArgument(name) + " /f ",
                                 WindowStyle = ProcessWindowStyle.Hidden
                             });
+                    process.WaitForExit();
+                    System.Environment.ExitCode = process.ExitCode;
                     return;
                 }
             }

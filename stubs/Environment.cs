@@ -3,8 +3,8 @@ namespace del_env
     using System;
     using Microsoft.Win32;
     
-    // Stand-in, off Windows, for what Environment.SetEnvironmentVariable does there for the User and
-    // Machine targets: it writes the variable into the registry that Mono keeps.
+    // Stand-in, off Windows, for Environment.SetEnvironmentVariable's User and Machine targets: it
+    // writes the variable into Mono's registry.
     internal static class Environment
     {
         public static void SetEnvironmentVariable(string name, string value, EnvironmentVariableTarget target)

@@ -3,7 +3,6 @@ namespace del_env.Tests
     using System;
     using System.Diagnostics;
     using System.IO;
-    using System.Threading;
     using Microsoft.Win32;
     using Xunit;
     
@@ -35,11 +34,11 @@ namespace del_env.Tests
                        : Registry.LocalMachine.CreateSubKey(@"SYSTEM\CurrentControlSet\Control\Session Manager\Environment");
         }
         
-        private static void Set(string target, string name, string value)
+        private static void Set(string target, string name, string value, RegistryValueKind kind = RegistryValueKind.String)
         {
             using (var key = Open(target))
             {
-                key.SetValue(name, value);
+                key.SetValue(name, value, kind);
                 key.Flush();
             }
         }
@@ -69,6 +68,22 @@ namespace del_env.Tests
             Assert.Equal(expected, Get(target, name));
         }
         
+        [Fact]
+        public void JoinsTheWordsOfAnUnquotedValue()
+        {
+            Set("USER", "DEL_ENV_SPACES", "a b;c");
+            Run("USER DEL_ENV_SPACES a b");
+            Assert.Equal("c", Get("USER", "DEL_ENV_SPACES"));
+        }
+        
+        [Fact]
+        public void KeepsAnExpandableValueExpandable()
+        {
+            Set("USER", "DEL_ENV_EXPAND", "%DEL_ENV_ROOT%;b", RegistryValueKind.ExpandString);
+            Run("USER DEL_ENV_EXPAND b");
+            Assert.Equal(RegistryValueKind.ExpandString, Open("USER").GetValueKind("DEL_ENV_EXPAND"));
+        }
+        
         [Theory]
         [InlineData("USER", "DEL_ENV_GONE", "DEL_ENV_GONE")]
         [InlineData("MACHINE", @"A""B\", @"""A\""B\\""")]
@@ -77,10 +92,6 @@ namespace del_env.Tests
             Set(target, name, "x");
             Set(target, "DEL_ENV_KEPT", "y");
             Run(target + " " + argument);
-            for (var i = 0; i < 50 && Get(target, name) != null; i++)
-            {
-                Thread.Sleep(100);
-            }
             Assert.Null(Get(target, name));
             Assert.Equal("y", Get(target, "DEL_ENV_KEPT"));
         }

@@ -15,7 +15,7 @@ namespace reg
             {
                 if (key == null || key.GetValue(args[3]) == null)
                 {
-                    Console.Error.WriteLine("ERROR: The system was unable to find the specified registry key or value.");
+                    Console.Error.WriteLine("ERROR: key or value not found.");
                     return 1;
                 }
                 key.DeleteValue(args[3]);
