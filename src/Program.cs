@@ -63,7 +63,7 @@ namespace del_env
                 {
                     // Carets are stripped from the value before it is compared, so an entry given
                     // as "C:^\bin" is matched as "C:\bin".
-                    var value = args.Length >= 3 ? string.Join(" ", args, 2, args.Length - 2).Replace("^", "") : null;
+                    var value = string.Join(" ", args, 2, args.Length - 2).Replace("^", "");
                     var registryScope = GetRegistryScope(target);
                     var varValue = GetVarValue(registryScope, name);
                     var kind = varValue == "" ? RegistryValueKind.String : registryScope.GetValueKind(name);
