@@ -72,7 +72,7 @@ namespace del_env
                     // dropped, and every match goes. Empty entries from ";;" stay put, so "a;;b;a"
                     // with value "a" becomes ";b".
                     var newValue =
-                        string.Join(";", paths.Where<string>((Func<string, bool>)((string val) => (val != value))).ToArray<string>());
+                        string.Join(";", paths.Where(val => val != value).ToArray());
                     Environment.SetEnvironmentVariable(name, newValue, GetTarget(target));
                     // An expandable value is written back as one.
                     if (kind == RegistryValueKind.ExpandString && newValue != "")
